@@ -159,10 +159,11 @@ namespace Rendazo.MeinGeld.DatabaseAccess.AccessDatabaseProvider
       retVal = retVal.AddDays((int) td);
       // The fraction is made positive because for dates before the base the whole days count
       // backwards while the time still runs forward, e.g. -1.25 gives 29 Dec 1899 06:00.
+      // The time is rounded to whole milliseconds, as AddMilliseconds no longer rounds.
       var tage = td - ((int) td);
       if (tage < 0)
         tage *= -1.0;
-      retVal = retVal.AddMilliseconds(tage * 1000.0 * 60 * 60 * 24);
+      retVal = retVal.AddMilliseconds(Math.Round(tage * 1000.0 * 60 * 60 * 24));
 
       return retVal;
     }
