@@ -105,7 +105,9 @@ int OpenDatabase(const char *database_name, const char *password, int *database_
   log_line("OpenDatabase", database_name);
   if (!handle)
     return fail("too many open databases");
-  if (sqlite3_open_v2(database_name ? database_name : "", &db, SQLITE_OPEN_READWRITE, NULL) != SQLITE_OK)
+  if (!database_name || !*database_name)
+    return fail("unable to open database file");
+  if (sqlite3_open_v2(database_name, &db, SQLITE_OPEN_READWRITE, NULL) != SQLITE_OK)
   {
     fail(db ? sqlite3_errmsg(db) : "out of memory");
     sqlite3_close(db);
