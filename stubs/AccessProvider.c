@@ -84,6 +84,12 @@ static int free_table(void)
   return 0;
 }
 
+/* The database's connection, or NULL for a handle that is not open. */
+static sqlite3 *database(int handle)
+{
+  return handle > 0 && handle < MAX_HANDLES ? databases[handle] : NULL;
+}
+
 /* The table's statement, or NULL for a handle that is not open. */
 static sqlite3_stmt *table(int handle)
 {
@@ -120,7 +126,7 @@ int OpenDatabase(const char *database_name, const char *password, int *database_
 
 void CloseDatabase(int database_handle)
 {
-  if (database_handle > 0 && database_handle < MAX_HANDLES && databases[database_handle])
+  if (database(database_handle))
   {
     sqlite3_close_v2(databases[database_handle]);
     databases[database_handle] = NULL;
@@ -140,21 +146,22 @@ void SetLogFile(const char *file_name)
 /* Runs the query once to count its rows, then stands on the first row. */
 int OpenTable(int database_handle, const char *sql, int *table_handle)
 {
+  sqlite3 *db = database(database_handle);
   sqlite3_stmt *stmt = NULL;
   int handle = free_table(), count = 0, rc;
   *table_handle = 0;
   log_line("OpenTable", sql);
-  if (database_handle <= 0 || database_handle >= MAX_HANDLES || !databases[database_handle])
+  if (!db)
     return fail("database not open");
   if (!handle)
     return fail("too many open tables");
-  if (sqlite3_prepare_v2(databases[database_handle], sql ? sql : "", -1, &stmt, NULL) != SQLITE_OK)
-    return fail(sqlite3_errmsg(databases[database_handle]));
+  if (sqlite3_prepare_v2(db, sql ? sql : "", -1, &stmt, NULL) != SQLITE_OK)
+    return fail(sqlite3_errmsg(db));
   while ((rc = sqlite3_step(stmt)) == SQLITE_ROW)
     count++;
   if (rc != SQLITE_DONE)
   {
-    fail(sqlite3_errmsg(databases[database_handle]));
+    fail(sqlite3_errmsg(db));
     sqlite3_finalize(stmt);
     return 0;
   }
