@@ -21,12 +21,12 @@ namespace Rendazo.MeinGeld.DatabaseAccess.AccessDatabaseProvider
 
     internal void Init()
     {
-      // Each token is split at every '=', so a value that itself contains '=' keeps only the part
-      // before the second '='. Keys are case-insensitive; unknown keys are ignored and later
-      // duplicates win.
+      // Each token is split at its first '=' and both parts are trimmed. Keys are case-insensitive;
+      // unknown keys are ignored, later duplicates win and keys absent from the string stay unset.
+      _provider = _databaseName = _userId = _password = _logFile = null;
       foreach (var token in ConnectionString.Split(';'))
       {
-        var nameValue = token.Split('=');
+        var nameValue = token.Split('=', 2, StringSplitOptions.TrimEntries);
         if (nameValue[0].ToUpper() == "PROVIDER" && nameValue.Length > 1)
           _provider = nameValue[1];
         if (nameValue[0].ToUpper() == "DATA SOURCE" && nameValue.Length > 1)
@@ -58,8 +58,7 @@ namespace Rendazo.MeinGeld.DatabaseAccess.AccessDatabaseProvider
     public override string ConnectionString
     {
       get => _connectionString;
-      // Setting the string re-parses it, but values from keys absent in the new string are kept
-      // from the previous one.
+      // Setting the string re-parses it.
       set
       {
         _connectionString = value;

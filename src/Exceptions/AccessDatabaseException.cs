@@ -59,11 +59,13 @@ namespace Rendazo.MeinGeld.DatabaseAccess.AccessDatabaseProvider.Exceptions
     protected AccessDatabaseException(SerializationInfo info, StreamingContext context)
         : base(info, context)
     {
+      Database = info.GetString("Database");
+      SqlCommandText = info.GetString("SqlCommandText");
     }
 
     /// <summary>
-    /// Database and SqlCommandText are written under these names; the protected deserializing
-    /// constructor does not read them back, so both come back null after deserialization.
+    /// Database and SqlCommandText are written under these names and read back by the protected
+    /// deserializing constructor.
     /// </summary>
     public override void GetObjectData(SerializationInfo info, StreamingContext context)
     {

@@ -6,10 +6,7 @@ using System.Runtime.Serialization;
 
 namespace Rendazo.MeinGeld.DatabaseAccess.AccessDatabaseProvider.Exceptions
 {
-  /// <summary>
-  /// Unlike the other exceptions this class has no Serializable attribute, even though it has a
-  /// deserializing constructor.
-  /// </summary>
+  [Serializable]
   public class FieldTypeNotSupportedException : AccessDatabaseException
   {
     public AccessEnums.FieldType FieldType { get; private set; }
@@ -39,11 +36,8 @@ namespace Rendazo.MeinGeld.DatabaseAccess.AccessDatabaseProvider.Exceptions
     {
     }
 
-    /// <summary>
-    /// The database name is passed nowhere, so Database stays null.
-    /// </summary>
     public FieldTypeNotSupportedException(string message, string database, Exception innerException)
-        : base(message, innerException)
+        : base(message, database, innerException)
     {
     }
 
@@ -69,6 +63,13 @@ namespace Rendazo.MeinGeld.DatabaseAccess.AccessDatabaseProvider.Exceptions
     protected FieldTypeNotSupportedException(SerializationInfo info, StreamingContext context)
         : base(info, context)
     {
+      FieldType = (AccessEnums.FieldType) info.GetInt32("FieldType");
+    }
+
+    public override void GetObjectData(SerializationInfo info, StreamingContext context)
+    {
+      base.GetObjectData(info, context);
+      info.AddValue("FieldType", (int) FieldType);
     }
   }
 }
