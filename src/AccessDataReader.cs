@@ -152,18 +152,18 @@ namespace Rendazo.MeinGeld.DatabaseAccess.AccessDatabaseProvider
     public override DateTime GetDateTime(int ordinal)
     {
       Check();
-      var td = AccessProviderApi.GetAsDateTime(_tableHandle, ordinal);
+      var days = AccessProviderApi.GetAsDateTime(_tableHandle, ordinal);
       // Dates arrive as a day count from 30 Dec 1899 with the time of day as the fraction, e.g.
       // 2.25 gives 1 Jan 1900 06:00.
       var retVal = new DateTime(1899, 12, 30);  // gehört zu den Delphi-Interna
-      retVal = retVal.AddDays((int) td);
+      retVal = retVal.AddDays((int) days);
       // The fraction is made positive because for dates before the base the whole days count
       // backwards while the time still runs forward, e.g. -1.25 gives 29 Dec 1899 06:00.
       // The time is rounded to whole milliseconds, as AddMilliseconds no longer rounds.
-      var tage = td - ((int) td);
-      if (tage < 0)
-        tage *= -1.0;
-      retVal = retVal.AddMilliseconds(Math.Round(tage * 1000.0 * 60 * 60 * 24));
+      var dayFraction = days - ((int) days);
+      if (dayFraction < 0)
+        dayFraction *= -1.0;
+      retVal = retVal.AddMilliseconds(Math.Round(dayFraction * 1000.0 * 60 * 60 * 24));
 
       return retVal;
     }
